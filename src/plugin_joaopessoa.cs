@@ -592,6 +592,7 @@ namespace plugins
                 l.DescontoCondicionadoSpecified = m.DescontoCondicionadoSpecified;
                 j.IssRetido = k.IssRetido;
                 j.ResponsavelRetencao = k.ResponsavelRetencao;
+                j.ResponsavelRetencaoSpecified = k.ResponsavelRetencaoSpecified;
                 j.ItemListaServico = k.ItemListaServico;
                 j.CodigoCnaeSpecified = k.CodigoCnaeSpecified;
                 j.CodigoCnae = k.CodigoCnae;
@@ -965,26 +966,26 @@ namespace plugins
         }
 
         /// <summary>
-        /// The array is sized by the document's top-level node count, not by the number of
-        /// messages. Every entry gets the first Codigo, Mensagem and Correcao found anywhere in the
-        /// document. For example, a response with an XML declaration and a root element yields two
-        /// identical entries.
+        /// One entry per MensagemRetorno in the document, each with its own Codigo, Mensagem and,
+        /// where present, Correcao.
         /// </summary>
         private void ConverteListaMensagemRetornoXml(XmlDocument xml, ListaMensagemRetorno dest)
         {
             if (xml == null) return;
 
-            dest.MensagemRetorno = new tcMensagemRetorno[xml.ChildNodes.Count];
-            for (int i = 0; i < xml.ChildNodes.Count; i++)
+            XmlNodeList mensagens = xml.GetElementsByTagName("MensagemRetorno", "*");
+            dest.MensagemRetorno = new tcMensagemRetorno[mensagens.Count];
+            for (int i = 0; i < mensagens.Count; i++)
             {
                 dest.MensagemRetorno[i] = new tcMensagemRetorno();
-                XmlNodeList nodeTags = xml.GetElementsByTagName("Codigo", "*");
+                XmlElement mensagem = (XmlElement)mensagens[i];
+                XmlNodeList nodeTags = mensagem.GetElementsByTagName("Codigo", "*");
                 // The "*" wildcard matches the element in any namespace. With no Codigo or
                 // Mensagem element, the indexer returns null and InnerText throws.
                 dest.MensagemRetorno[i].Codigo = nodeTags[0].InnerText;
-                XmlNodeList nodeTags1 = xml.GetElementsByTagName("Mensagem", "*");
+                XmlNodeList nodeTags1 = mensagem.GetElementsByTagName("Mensagem", "*");
                 dest.MensagemRetorno[i].Mensagem = nodeTags1[0].InnerText;
-                XmlNodeList nodeTags2 = xml.GetElementsByTagName("Correcao", "*");
+                XmlNodeList nodeTags2 = mensagem.GetElementsByTagName("Correcao", "*");
                 if (nodeTags2.Count > 0)
                 {
                     dest.MensagemRetorno[i].Correcao = nodeTags2[0].InnerText;
@@ -1148,8 +1149,8 @@ namespace plugins
                     destValorDecServ.DescontoCondicionado = origValorDecServ.DescontoCondicionado; // decimal
                 }
                 destDadosServ.IssRetido = origDadosServ.IssRetido; // sbyte
-                destDadosServ.ResponsavelRetencaoSpecified = destDadosServ.ResponsavelRetencaoSpecified;
-                destDadosServ.ResponsavelRetencao = destDadosServ.ResponsavelRetencao; // sbyte
+                destDadosServ.ResponsavelRetencaoSpecified = origDadosServ.ResponsavelRetencaoSpecified;
+                destDadosServ.ResponsavelRetencao = origDadosServ.ResponsavelRetencao; // sbyte
                 destDadosServ.ItemListaServico = origDadosServ.ItemListaServico; // string
                 destDadosServ.CodigoCnaeSpecified = origDadosServ.CodigoCnaeSpecified;
                 destDadosServ.CodigoCnae = origDadosServ.CodigoCnae; // int

@@ -1,0 +1,20 @@
+// Stand-in for the suite's own library nfsecomum: the interface through which the suite calls a
+// city's plug-in.
+using System.Security.Cryptography.X509Certificates;
+using nfsetipos;
+
+namespace nfsecomum
+{
+    public interface IPluginSolucao
+    {
+        void Versao(ref string versao);
+        void RetornaURLs(ref string producao, ref string homologacao);
+        void BeltaroEnviarLoteRps(BeltaroEnviarLoteRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta);
+        void BeltaroEnviarLoteRpsSincrono(BeltaroEnviarLoteRpsEnvio envio, string url, X509Certificate2 certificado,
+                                          int tentativas, int intervalo, ref string resposta);
+        void BeltaroConsultarLoteRps(BeltaroConsultarLoteRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta);
+        void BeltaroConsultarNfseRps(BeltaroConsultarNfseRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta);
+        void BeltaroConsultarNfse(BeltaroConsultarNfseEnvio envio, string url, X509Certificate2 certificado, ref string resposta);
+        void BeltaroCancelarNfse(BeltaroCancelarNfseEnvio envio, string url, X509Certificate2 certificado, ref string resposta);
+    }
+}

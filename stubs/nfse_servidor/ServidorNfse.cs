@@ -139,7 +139,7 @@ namespace nfse_servidor
                     List<XElement> lista = notas.Where(n => n.Prestador == prestador && n.Numero >= (int)faixa.Element(N + "NumeroNfseInicial")
                                                             && n.Numero <= (int)faixa.Element(N + "NumeroNfseFinal")).Select(n => n.CompNfse).ToList();
                     return lista.Count > 0 ? E("ListaNfse", lista) : Mensagem("E004", "Nenhuma NFS-e na faixa informada");
-                default:
+                default: // CancelarNfse
                     XElement pedido = req.Element(N + "Pedido");
                     nota = notas.FirstOrDefault(n => n.Prestador == prestador && n.Numero == (int)pedido.Descendants(N + "Numero").First());
                     if (nota == null || nota.Cancelada) return Mensagem("E005", "NFS-e inexistente ou ja cancelada");

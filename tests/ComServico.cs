@@ -42,7 +42,7 @@ namespace tests
 
         protected string Executa(string operacao, object envio = null, X509Certificate2 certificado = null)
         {
-            return Program.Executa(operacao, envio ?? Program.Le(operacao, Path.Combine(pasta, operacao + ".xml")), url, certificado);
+            return Program.Executa(operacao, envio ?? Amostra<object>(operacao), url, certificado);
         }
 
         protected static XElement[] Elementos(string xml, string nome)

@@ -104,9 +104,9 @@ namespace plugins
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
 
-            // The certificate is attached only for URLs starting with lowercase "https".
+            // A certificate, when given, is attached only for URLs starting with lowercase "https".
             // StartsWith here is case-sensitive.
-            if (url.StartsWith("https"))
+            if (url.StartsWith("https") && certificado != null)
             {
                 wbs.ClientCertificates.Add(certificado);
             }
@@ -187,7 +187,7 @@ namespace plugins
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
 
-            if (url.StartsWith("https"))
+            if (url.StartsWith("https") && certificado != null)
             {
                 wbs.ClientCertificates.Add(certificado);
             }
@@ -249,7 +249,7 @@ namespace plugins
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
 
-            if (url.StartsWith("https"))
+            if (url.StartsWith("https") && certificado != null)
             {
                 wbs.ClientCertificates.Add(certificado);
             }
@@ -315,7 +315,7 @@ namespace plugins
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
 
-            if (url.StartsWith("https"))
+            if (url.StartsWith("https") && certificado != null)
             {
                 wbs.ClientCertificates.Add(certificado);
             }
@@ -383,7 +383,7 @@ namespace plugins
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
 
-            if (url.StartsWith("https"))
+            if (url.StartsWith("https") && certificado != null)
             {
                 wbs.ClientCertificates.Add(certificado);
             }
@@ -460,7 +460,7 @@ namespace plugins
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
 
-            if (url.StartsWith("https"))
+            if (url.StartsWith("https") && certificado != null)
             {
                 wbs.ClientCertificates.Add(certificado);
             }
@@ -1079,9 +1079,9 @@ namespace plugins
                 nfseDest.EnderecoPrestadorServico.CodigoMunicipioSpecified = nfseOrig.PrestadorServico.Endereco.CodigoMunicipioSpecified;
                 nfseDest.EnderecoPrestadorServico.CodigoMunicipio = nfseOrig.PrestadorServico.Endereco.CodigoMunicipio; // int
                 nfseDest.EnderecoPrestadorServico.Uf = nfseOrig.PrestadorServico.Endereco.Uf; // string
-                // Country codes arrive as text and must parse as an int. A null or non-numeric
-                // value throws.
-                nfseDest.EnderecoPrestadorServico.CodigoPais = Int32.Parse(nfseOrig.PrestadorServico.Endereco.CodigoPais); // string -> Int32
+                // Country codes arrive as text and must parse as an int; a missing one is Brazil's
+                // (1058). A non-numeric value throws.
+                nfseDest.EnderecoPrestadorServico.CodigoPais = Int32.Parse(nfseOrig.PrestadorServico.Endereco.CodigoPais ?? "1058"); // string -> Int32
                 nfseDest.EnderecoPrestadorServico.Cep = nfseOrig.PrestadorServico.Endereco.Cep; // string
             }
             // Convertendo Orgão Gerador
@@ -1193,7 +1193,7 @@ namespace plugins
                     destInfDPS.Tomador.Endereco.CodigoMunicipioSpecified = origInfDPS.Tomador.Endereco.CodigoMunicipioSpecified;
                     destInfDPS.Tomador.Endereco.CodigoMunicipio = origInfDPS.Tomador.Endereco.CodigoMunicipio; // int
                     destInfDPS.Tomador.Endereco.Uf = origInfDPS.Tomador.Endereco.Uf; // string
-                    destInfDPS.Tomador.Endereco.CodigoPais = Int32.Parse(origInfDPS.Tomador.Endereco.CodigoPais); // string -> Int32
+                    destInfDPS.Tomador.Endereco.CodigoPais = Int32.Parse(origInfDPS.Tomador.Endereco.CodigoPais ?? "1058"); // string -> Int32
                     destInfDPS.Tomador.Endereco.Cep = origInfDPS.Tomador.Endereco.Cep.ToString(); // string
                 }
                 if (origInfDPS.Tomador.Contato != null)

@@ -47,6 +47,7 @@ namespace tests
             string resposta = Executa("ConsultarLoteRps");
             Assert.Equal("4", Valor(resposta, "Situacao"));
             Assert.Equal("NFSe1", Elementos(resposta, "InfNfse")[0].Attribute("Id").Value);
+            Assert.Equal("1058", Elementos(resposta, "Tomador")[0].Descendants(N + "CodigoPais").Single().Value);
         }
 
         [Fact]

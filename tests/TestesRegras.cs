@@ -1,11 +1,15 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Linq;
+using example;
 using nfsetipos;
 using Xunit;
 
@@ -94,6 +98,27 @@ namespace tests
             Assert.Contains("; alterado para: 30000", LogDaConsultaComTimeout("30000"));
             Assert.DoesNotContain("Timeout original", LogDaConsultaComTimeout(" "));
             Assert.DoesNotContain("Timeout original", LogDaConsultaComTimeout("abc"));
+        }
+
+        [Fact]
+        public void SemCertificadoOEnvioHttpsChegaAoServico()
+        {
+            TcpListener ouvinte = new TcpListener(IPAddress.Loopback, 0);
+            ouvinte.Start();
+            try
+            {
+                // The connection is closed at once, so the TLS handshake fails after the request left.
+                Task<TcpClient> conexao = ouvinte.AcceptTcpClientAsync();
+                conexao.ContinueWith(c => c.Result.Close());
+                string https = "https://localhost:" + ((IPEndPoint)ouvinte.LocalEndpoint).Port + "/";
+                Exception erro = Record.Exception(() => Program.Executa("ConsultarLoteRps", Amostra<object>("ConsultarLoteRps"), https, null));
+                Assert.IsNotType<ArgumentNullException>(erro);
+                Assert.True(conexao.IsCompleted);
+            }
+            finally
+            {
+                ouvinte.Stop();
+            }
         }
     }
 }

@@ -177,10 +177,6 @@ namespace nfse_servidor
         private XElement Emite(string prestador, XElement declaracao)
         {
             XElement decl = Copia(declaracao);
-            XElement endereco = decl.Element(N + "Tomador") == null ? null : decl.Element(N + "Tomador").Element(N + "Endereco");
-            if (endereco != null && endereco.Element(N + "CodigoPais") == null)
-                endereco.Element(N + "Cep").AddBeforeSelf(E("CodigoPais", "1058"));
-
             XElement servico = decl.Element(N + "Servico"), valores = servico.Element(N + "Valores");
             Func<string, decimal> valor = nome => (decimal?)valores.Element(N + nome) ?? 0;
             decimal baseCalculo = valor("ValorServicos") - valor("ValorDeducoes") - valor("DescontoIncondicionado");

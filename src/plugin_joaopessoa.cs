@@ -537,32 +537,32 @@ namespace plugins
                 dest.LoteRps.ListaRps[i] = new nfse_joaopessoa.tcDeclaracaoPrestacaoServico();
                 dest.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico = new nfse_joaopessoa.tcInfDeclaracaoPrestacaoServico();
 
-                nfse_joaopessoa.tcInfDeclaracaoPrestacaoServico f = dest.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico;
-                nfsetipos.tcInfDeclaracaoPrestacaoServico g = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico;
-                f.Rps = new nfse_joaopessoa.tcInfRps();
-                nfse_joaopessoa.tcInfRps h = f.Rps;
-                nfsetipos.tcInfRps i1 = g.Rps;
-                f.Competencia = g.Competencia;
-                f.Servico = new nfse_joaopessoa.tcDadosServico();
-                nfse_joaopessoa.tcDadosServico j = f.Servico;
-                nfsetipos.tcDadosServico k = g.Servico;
+                nfse_joaopessoa.tcInfDeclaracaoPrestacaoServico destInfDPS = dest.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico;
+                nfsetipos.tcInfDeclaracaoPrestacaoServico origInfDPS = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico;
+                destInfDPS.Rps = new nfse_joaopessoa.tcInfRps();
+                nfse_joaopessoa.tcInfRps destRps = destInfDPS.Rps;
+                nfsetipos.tcInfRps origRps = origInfDPS.Rps;
+                destInfDPS.Competencia = origInfDPS.Competencia;
+                destInfDPS.Servico = new nfse_joaopessoa.tcDadosServico();
+                nfse_joaopessoa.tcDadosServico destDadosServ = destInfDPS.Servico;
+                nfsetipos.tcDadosServico origDadosServ = origInfDPS.Servico;
 
-                h.Id = i1.Id;
-                h.IdentificacaoRps = new nfse_joaopessoa.tcIdentificacaoRps();
-                h.IdentificacaoRps.Numero = i1.IdentificacaoRps.Numero;
-                h.IdentificacaoRps.Serie = i1.IdentificacaoRps.Serie;
-                h.IdentificacaoRps.Tipo = i1.IdentificacaoRps.Tipo;
-                h.DataEmissao = i1.DataEmissao;
-                h.Status = i1.Status;
+                destRps.Id = origRps.Id;
+                destRps.IdentificacaoRps = new nfse_joaopessoa.tcIdentificacaoRps();
+                destRps.IdentificacaoRps.Numero = origRps.IdentificacaoRps.Numero;
+                destRps.IdentificacaoRps.Serie = origRps.IdentificacaoRps.Serie;
+                destRps.IdentificacaoRps.Tipo = origRps.IdentificacaoRps.Tipo;
+                destRps.DataEmissao = origRps.DataEmissao;
+                destRps.Status = origRps.Status;
                 // No replaced RPS and no intermediary are ever sent for this city.
-                h.RpsSubstituido = null;
-                f.RegimeEspecialTributacaoSpecified = g.RegimeEspecialTributacaoSpecified;
-                f.RegimeEspecialTributacao = g.RegimeEspecialTributacao;
-                f.OptanteSimplesNacional = g.OptanteSimplesNacional;
-                f.IncentivoFiscal = g.IncentivoFiscal;
-                j.Valores = new nfse_joaopessoa.tcValoresDeclaracaoServico();
-                nfse_joaopessoa.tcValoresDeclaracaoServico l = j.Valores;
-                nfsetipos.tcValoresDeclaracaoServico m = k.Valores;
+                destRps.RpsSubstituido = null;
+                destInfDPS.RegimeEspecialTributacaoSpecified = origInfDPS.RegimeEspecialTributacaoSpecified;
+                destInfDPS.RegimeEspecialTributacao = origInfDPS.RegimeEspecialTributacao;
+                destInfDPS.OptanteSimplesNacional = origInfDPS.OptanteSimplesNacional;
+                destInfDPS.IncentivoFiscal = origInfDPS.IncentivoFiscal;
+                destDadosServ.Valores = new nfse_joaopessoa.tcValoresDeclaracaoServico();
+                nfse_joaopessoa.tcValoresDeclaracaoServico l = destDadosServ.Valores;
+                nfsetipos.tcValoresDeclaracaoServico m = origDadosServ.Valores;
                 l.ValorServicos = m.ValorServicos;
                 l.ValorDeducoes = m.ValorDeducoes;
                 l.ValorDeducoesSpecified = m.ValorDeducoesSpecified;
@@ -590,36 +590,36 @@ namespace plugins
                 l.DescontoIncondicionadoSpecified = m.DescontoIncondicionadoSpecified;
                 l.DescontoCondicionado = m.DescontoCondicionado;
                 l.DescontoCondicionadoSpecified = m.DescontoCondicionadoSpecified;
-                j.IssRetido = k.IssRetido;
-                j.ResponsavelRetencao = k.ResponsavelRetencao;
-                j.ResponsavelRetencaoSpecified = k.ResponsavelRetencaoSpecified;
-                j.ItemListaServico = k.ItemListaServico;
-                j.CodigoCnaeSpecified = k.CodigoCnaeSpecified;
-                j.CodigoCnae = k.CodigoCnae;
-                j.CodigoTributacaoMunicipio = k.CodigoTributacaoMunicipio;
-                j.Discriminacao = k.Discriminacao;
-                j.CodigoMunicipio = k.CodigoMunicipio;
+                destDadosServ.IssRetido = origDadosServ.IssRetido;
+                destDadosServ.ResponsavelRetencao = origDadosServ.ResponsavelRetencao;
+                destDadosServ.ResponsavelRetencaoSpecified = origDadosServ.ResponsavelRetencaoSpecified;
+                destDadosServ.ItemListaServico = origDadosServ.ItemListaServico;
+                destDadosServ.CodigoCnaeSpecified = origDadosServ.CodigoCnaeSpecified;
+                destDadosServ.CodigoCnae = origDadosServ.CodigoCnae;
+                destDadosServ.CodigoTributacaoMunicipio = origDadosServ.CodigoTributacaoMunicipio;
+                destDadosServ.Discriminacao = origDadosServ.Discriminacao;
+                destDadosServ.CodigoMunicipio = origDadosServ.CodigoMunicipio;
                 // The country code defaults to "1058" when the service complement carries none, so
-                // j.CodigoPais is never null after this.
+                // destDadosServ.CodigoPais is never null after this.
                 if (orig.ComplementoServicos[i].Servico.CodigoPais != null)
-                    j.CodigoPais = orig.ComplementoServicos[i].Servico.CodigoPais;
+                    destDadosServ.CodigoPais = orig.ComplementoServicos[i].Servico.CodigoPais;
                 else
-                    j.CodigoPais = "1058";
-                j.ExigibilidadeISS = k.ExigibilidadeISS;
-                j.MunicipioIncidencia = k.MunicipioIncidencia;
-                j.MunicipioIncidenciaSpecified = k.MunicipioIncidenciaSpecified;
-                j.NumeroProcesso = k.NumeroProcesso;
-                f.Prestador = new nfse_joaopessoa.tcIdentificacaoPrestador();
-                f.Prestador.CpfCnpj = new nfse_joaopessoa.tcCpfCnpj();
-                f.Prestador.CpfCnpj.ItemElementName = g.Prestador.CpfCnpj.ItemElementName == ItemChoiceType.Cnpj ? nfse_joaopessoa.ItemChoiceType.Cnpj : nfse_joaopessoa.ItemChoiceType.Cpf;
-                f.Prestador.CpfCnpj.Item = g.Prestador.CpfCnpj.Item;
-                f.Prestador.InscricaoMunicipal = g.Prestador.InscricaoMunicipal;
+                    destDadosServ.CodigoPais = "1058";
+                destDadosServ.ExigibilidadeISS = origDadosServ.ExigibilidadeISS;
+                destDadosServ.MunicipioIncidencia = origDadosServ.MunicipioIncidencia;
+                destDadosServ.MunicipioIncidenciaSpecified = origDadosServ.MunicipioIncidenciaSpecified;
+                destDadosServ.NumeroProcesso = origDadosServ.NumeroProcesso;
+                destInfDPS.Prestador = new nfse_joaopessoa.tcIdentificacaoPrestador();
+                destInfDPS.Prestador.CpfCnpj = new nfse_joaopessoa.tcCpfCnpj();
+                destInfDPS.Prestador.CpfCnpj.ItemElementName = origInfDPS.Prestador.CpfCnpj.ItemElementName == ItemChoiceType.Cnpj ? nfse_joaopessoa.ItemChoiceType.Cnpj : nfse_joaopessoa.ItemChoiceType.Cpf;
+                destInfDPS.Prestador.CpfCnpj.Item = origInfDPS.Prestador.CpfCnpj.Item;
+                destInfDPS.Prestador.InscricaoMunicipal = origInfDPS.Prestador.InscricaoMunicipal;
 
-                if (g.Tomador != null)
+                if (origInfDPS.Tomador != null)
                 {
-                    f.Tomador = new nfse_joaopessoa.tcDadosTomador();
-                    nfse_joaopessoa.tcDadosTomador n = f.Tomador;
-                    nfsetipos.tcDadosTomador o = g.Tomador;
+                    destInfDPS.Tomador = new nfse_joaopessoa.tcDadosTomador();
+                    nfse_joaopessoa.tcDadosTomador n = destInfDPS.Tomador;
+                    nfsetipos.tcDadosTomador o = origInfDPS.Tomador;
                     if (o.IdentificacaoTomador != null)
                     {
                         n.IdentificacaoTomador = new nfse_joaopessoa.tcIdentificacaoTomador();
@@ -644,8 +644,8 @@ namespace plugins
                         n.Endereco.Uf = o.Endereco.Uf;
                         // The taker's address gets a country code only when the service country
                         // differs from "1058" after trimming. Otherwise the element is left unset.
-                        if (j.CodigoPais.Trim() != "1058" && j.CodigoPais != null)
-                            n.Endereco.CodigoPais = j.CodigoPais;
+                        if (destDadosServ.CodigoPais.Trim() != "1058" && destDadosServ.CodigoPais != null)
+                            n.Endereco.CodigoPais = destDadosServ.CodigoPais;
                         // Pads the postal code on the left to eight characters, for example
                         // "1310100" becomes "01310100". Longer values are unchanged, and a null
                         // Cep throws.
@@ -658,7 +658,7 @@ namespace plugins
                         n.Contato.Email = o.Contato.Email;
                     }
                 }
-                f.Intermediario = null;
+                destInfDPS.Intermediario = null;
             }
 
             return dest;

@@ -710,18 +710,18 @@ namespace plugins
         {
             nfsetipos.ConsultarLoteRpsResposta dest = new nfsetipos.ConsultarLoteRpsResposta();
 
-            var x = new XmlDocument();
-            x.LoadXml(resp);
+            var doc = new XmlDocument();
+            doc.LoadXml(resp);
             // This branch is taken only when the response has a ListaMensagemRetornoLote element
             // and also contains the literal text of an empty, self-closed ListaMensagemRetorno.
             // Both checks match the "nfse:" prefix as written, so a response using another prefix,
             // or none, falls through to the branches that check the deserialized type.
-            XmlNodeList y = x.GetElementsByTagName("nfse:ListaMensagemRetornoLote");
-            if (y.Count > 0 && resp.Contains(@"<nfse:ListaMensagemRetorno/>"))
+            XmlNodeList listaLote = doc.GetElementsByTagName("nfse:ListaMensagemRetornoLote");
+            if (listaLote.Count > 0 && resp.Contains(@"<nfse:ListaMensagemRetorno/>"))
             {
                 dest.Situacao = 3;
                 dest.Item = new ListaMensagemRetornoLote();
-                ConverteListaMensagemRetornoLote(x, (ListaMensagemRetornoLote)dest.Item);
+                ConverteListaMensagemRetornoLote(doc, (ListaMensagemRetornoLote)dest.Item);
             }
             else if (orig.Item.GetType() == typeof(nfse_joaopessoa.ListaMensagemRetorno))
             {
@@ -735,18 +735,18 @@ namespace plugins
                 dest.Item = new ConsultarLoteRpsRespostaListaNfse();
                 // Only the first CompNfse of the service list is carried over, so the result
                 // always holds exactly one note.
-                tcCompNfse[] w = new tcCompNfse[1];
-                w[0] = new tcCompNfse();
-                nfse_joaopessoa.EnviarLoteRpsSincronoRespostaListaNfse z = (nfse_joaopessoa.EnviarLoteRpsSincronoRespostaListaNfse)orig.Item;
-                w[0].Nfse = new tcNfse();
+                tcCompNfse[] compNfse = new tcCompNfse[1];
+                compNfse[0] = new tcCompNfse();
+                nfse_joaopessoa.EnviarLoteRpsSincronoRespostaListaNfse listaNfse = (nfse_joaopessoa.EnviarLoteRpsSincronoRespostaListaNfse)orig.Item;
+                compNfse[0].Nfse = new tcNfse();
                 // The suite-side note version is fixed to "2.00" regardless of the city's
                 // response.
-                w[0].Nfse.versao = "2.00";
-                w[0].Nfse.InfNfse = new tcInfNfse();
-                nfse_joaopessoa.tcInfNfse ax = z.CompNfse[0].Nfse.InfNfse;
-                nfsetipos.tcInfNfse bx = w[0].Nfse.InfNfse;
-                ConverteNfse(ax, bx);
-                ((ConsultarLoteRpsRespostaListaNfse)dest.Item).CompNfse = w;
+                compNfse[0].Nfse.versao = "2.00";
+                compNfse[0].Nfse.InfNfse = new tcInfNfse();
+                nfse_joaopessoa.tcInfNfse origInfNfse = listaNfse.CompNfse[0].Nfse.InfNfse;
+                nfsetipos.tcInfNfse destInfNfse = compNfse[0].Nfse.InfNfse;
+                ConverteNfse(origInfNfse, destInfNfse);
+                ((ConsultarLoteRpsRespostaListaNfse)dest.Item).CompNfse = compNfse;
             }
 
             return dest;
@@ -869,16 +869,16 @@ namespace plugins
             if (orig.Item.GetType() == typeof(nfse_joaopessoa.ConsultarNfseFaixaRespostaListaNfse))
             {
                 nRET.Item = new ConsultarNfseFaixaRespostaListaNfse();
-                tcCompNfse[] n = new tcCompNfse[1];
-                n[0] = new tcCompNfse();
-                nfse_joaopessoa.ConsultarNfseFaixaRespostaListaNfse nenv = (nfse_joaopessoa.ConsultarNfseFaixaRespostaListaNfse)orig.Item;
-                n[0].Nfse = new tcNfse();
-                n[0].Nfse.versao = "2.00";
-                n[0].Nfse.InfNfse = new tcInfNfse();
-                nfse_joaopessoa.tcInfNfse origInfNfse = nenv.CompNfse[0].Nfse.InfNfse; // nfse_joaopessoa.tcInfNfse
-                nfsetipos.tcInfNfse destInfNfse = n[0].Nfse.InfNfse; // nfsetipos.tcInfNfse
+                tcCompNfse[] compNfse = new tcCompNfse[1];
+                compNfse[0] = new tcCompNfse();
+                nfse_joaopessoa.ConsultarNfseFaixaRespostaListaNfse listaNfse = (nfse_joaopessoa.ConsultarNfseFaixaRespostaListaNfse)orig.Item;
+                compNfse[0].Nfse = new tcNfse();
+                compNfse[0].Nfse.versao = "2.00";
+                compNfse[0].Nfse.InfNfse = new tcInfNfse();
+                nfse_joaopessoa.tcInfNfse origInfNfse = listaNfse.CompNfse[0].Nfse.InfNfse; // nfse_joaopessoa.tcInfNfse
+                nfsetipos.tcInfNfse destInfNfse = compNfse[0].Nfse.InfNfse; // nfsetipos.tcInfNfse
                 ConverteNfse(origInfNfse, destInfNfse);
-                ((ConsultarNfseFaixaRespostaListaNfse)nRET.Item).CompNfse = n;
+                ((ConsultarNfseFaixaRespostaListaNfse)nRET.Item).CompNfse = compNfse;
             }
 
             return nRET;
@@ -918,10 +918,10 @@ namespace plugins
 
             if (orig.Item.GetType() == typeof(nfse_joaopessoa.tcRetCancelamento))
             {
-                var nenv = (nfse_joaopessoa.tcRetCancelamento)orig.Item;
+                var retCancelamento = (nfse_joaopessoa.tcRetCancelamento)orig.Item;
                 // A cancellation result without NfseCancelamento returns a response whose Item is
                 // null.
-                if (nenv.NfseCancelamento == null) return nRET;
+                if (retCancelamento.NfseCancelamento == null) return nRET;
                 nfsetipos.RetCancelamento nc = new RetCancelamento();
                 nc.NfseCancelamento = new tcCancelamentoNfse[1];
                 nc.NfseCancelamento[0] = new tcCancelamentoNfse();
@@ -929,7 +929,7 @@ namespace plugins
                 nfsetipos.tcConfirmacaoCancelamento confcanc = new tcConfirmacaoCancelamento();
                 nfse_joaopessoa.tcCancelamentoNfse orig_ccnfse;
                 nfse_joaopessoa.tcConfirmacaoCancelamento orig_confcanc;
-                orig_ccnfse = nenv.NfseCancelamento;
+                orig_ccnfse = retCancelamento.NfseCancelamento;
                 orig_confcanc = orig_ccnfse.Confirmacao;
                 // Confirmacao itself is required. Only the Pedido inside it is optional.
                 if (orig_confcanc.Pedido != null && orig_confcanc.Pedido.InfPedidoCancelamento != null)
